@@ -179,10 +179,14 @@ namespace SCSIdiag
 
         private void StartStop_Click(object sender, EventArgs e)
         {
-            // The IsRunning guard keeps RunWorkerAsync from being called on a busy worker, which
-            // would throw.
+            // The IsRunning and IsBusy guards keep RunWorkerAsync from being called on a busy
+            // worker, which would throw. The worker stays busy a moment after a stop, until its
+            // end is reported on this thread, and a START in that moment is dropped.
             if (IsRunning == false)
             {
+                if (PumpThread.IsBusy == true) return;
+                // Set here, not in the worker, so a stop before the worker begins still waits.
+                PumpThreadExited = false;
                 PumpThread.RunWorkerAsync();
                 StartStopButton.Text = "STOP";
                 IsRunning = true;
@@ -198,10 +202,11 @@ namespace SCSIdiag
         private void PumpThread_DoWork(object sender, DoWorkEventArgs e)
         {
             BackgroundWorker worker = sender as BackgroundWorker;
-            PumpThreadExited = false;
             // The first inquiry must succeed before any block is written.
             if (SendInquiryPage0Request(sh) == false)
             {
+                // Nothing runs, so show START again, on the UI thread.
+                BeginInvoke((MethodInvoker)delegate { StartStopButton.Text = "START"; IsRunning = false; });
                 PumpThreadExited = true;
                 return;
             }

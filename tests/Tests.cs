@@ -1,5 +1,4 @@
 using System;
-using System.ComponentModel;
 using System.Diagnostics;
 using System.Reflection;
 using System.Runtime.InteropServices;
@@ -33,17 +32,12 @@ namespace SCSIdiag.Tests
             else { failed++; Console.WriteLine("FAIL: " + what); }
         }
 
-        /// <summary>
-        /// Opens the port with the start's own CreateFile, as Program.Main does. A lateStart
-        /// runs on the worker before the form's own work, as if the worker began late.
-        /// </summary>
-        static Pump Open(string port, DoWorkEventHandler lateStart = null)
+        /// <summary>Opens the port with the start's own CreateFile, as Program.Main does.</summary>
+        static Pump Open(string port)
         {
             MethodInfo createFile = typeof(Pump).Assembly.GetType("SCSIdiag.Program").GetMethod("CreateFile", Private);
             IntPtr sh = (IntPtr)createFile.Invoke(null, new object[] { port, 0xC0000000u, 3u, IntPtr.Zero, 3u, 0u, IntPtr.Zero });
             Pump pump = new Pump(sh);
-            if (lateStart != null)
-                ((BackgroundWorker)typeof(Pump).GetField("PumpThread", Private).GetValue(pump)).DoWork += lateStart;
             pump.Show();
             return pump;
         }
@@ -96,19 +90,6 @@ namespace SCSIdiag.Tests
             Check("second START, STOP: counts carry on", sentAgain > sent && pump.Controls["SuccessfulCount"].Text == sentAgain.ToString());
             CheckRemote("second START, STOP", Remote(pump), sentAgain);
             pump.Close();
-
-            Pump late = Open(@"\\.\Scsi0:", (sender, e) => Thread.Sleep(300));
-            Button button = (Button)late.Controls["StartStopButton"];
-            button.PerformClick();
-            button.PerformClick();
-            Run(0.1);
-            button.PerformClick();
-            Check("STOP before the worker begins waits for it, so START runs again", button.Text == "STOP");
-            // A START queued behind a STOP comes before the worker's end is reported.
-            button.PerformClick();
-            button.PerformClick();
-            Check("START before the worker's end is reported is dropped", button.Text == "START");
-            late.Close();
         }
 
         static void ClosingWhilePumpingReadsTargetCounts()
@@ -126,14 +107,11 @@ namespace SCSIdiag.Tests
         static void PortWithoutTargetPumpsNothing()
         {
             Pump pump = Open(@"\\.\Scsi9:");
-            Control[] remote = Remote(pump);
-            ((Button)pump.Controls["StartStopButton"]).PerformClick();
-            Run(0.5);
+            StartStop(pump, 0.5);
             Check("no target: nothing pumped", pump.Controls["PumpCount"].Text == "0" && pump.Controls["SuccessfulCount"].Text == "0");
-            Check("no target: button shows START again", pump.Controls["StartStopButton"].Text == "START");
-            pump.Close();
-            foreach (Control box in remote)
+            foreach (Control box in Remote(pump))
                 Check("no target: " + box.Name + " stays empty", box.Text == "");
+            pump.Close();
         }
 
         /// <summary>

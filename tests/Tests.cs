@@ -107,11 +107,14 @@ namespace SCSIdiag.Tests
         static void PortWithoutTargetPumpsNothing()
         {
             Pump pump = Open(@"\\.\Scsi9:");
-            StartStop(pump, 0.5);
+            Control[] remote = Remote(pump);
+            // The button turns back to START by itself here, so closing runs the inquiry.
+            ((Button)pump.Controls["StartStopButton"]).PerformClick();
+            Run(0.5);
             Check("no target: nothing pumped", pump.Controls["PumpCount"].Text == "0" && pump.Controls["SuccessfulCount"].Text == "0");
-            foreach (Control box in Remote(pump))
-                Check("no target: " + box.Name + " stays empty", box.Text == "");
             pump.Close();
+            foreach (Control box in remote)
+                Check("no target: " + box.Name + " stays empty", box.Text == "");
         }
 
         /// <summary>

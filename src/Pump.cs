@@ -167,7 +167,7 @@ namespace SCSIdiag
         private int totalPacketsBad;
         private long totalBytes;
 
-        private IntPtr sh = (IntPtr)0;
+        private IntPtr sh = IntPtr.Zero;
         private bool IsRunning = false;
         private BackgroundWorker PumpThread = new BackgroundWorker();
 
@@ -211,7 +211,7 @@ namespace SCSIdiag
                 return;
             }
             // sh is set only in the constructor, so a zero handle means the loop never runs.
-            while (sh != (IntPtr)0)
+            while (sh != IntPtr.Zero)
             {
                 if (worker.CancellationPending == true)
                 {
@@ -276,25 +276,25 @@ namespace SCSIdiag
             spt.TargetID = 5;
             spt.LogicalUnitNumber = 0;
             spt.Length = Convert.ToUInt16(System.Runtime.InteropServices.Marshal.SizeOf(typeof(SCSIPassthrough)));
-            spt.CommandDescriptorBlockLength = (Byte)6;
-            spt.SenseInfoLength = (Byte)SENSE_INFO_SIZE;
-            spt.DataTransferLength = (UInt32)DEFAULT_BUF_SIZE;
+            spt.CommandDescriptorBlockLength = 6;
+            spt.SenseInfoLength = SENSE_INFO_SIZE;
+            spt.DataTransferLength = DEFAULT_BUF_SIZE;
             // This is in seconds: 12 for a full block write, against 1 for the inquiry.
-            spt.TimeOutValue = (UInt32)12;
+            spt.TimeOutValue = 12;
             spt.DataIn = SCSI_IOCTL_DATA_OUT;
 
             //
             // Fill in the CDB (SCSI A write sector starting at 512).
             //
-            spt.CommandDescriptorBlock[0] = (Byte)10;      // write command
-            spt.CommandDescriptorBlock[1] = (Byte)0;
+            spt.CommandDescriptorBlock[0] = 10;      // write command
+            spt.CommandDescriptorBlock[1] = 0;
             // The LBA spans CDB bytes 1 to 3, so 2 in the middle byte gives 2 * 256 = 512.
-            spt.CommandDescriptorBlock[2] = (Byte)2;       // sector 512
-            spt.CommandDescriptorBlock[3] = (Byte)0;
+            spt.CommandDescriptorBlock[2] = 2;       // sector 512
+            spt.CommandDescriptorBlock[3] = 0;
             // A transfer length of 0 means 256 blocks in a 6-byte WRITE. At 512 bytes per block
             // that is 131072, matching DataTransferLength.
-            spt.CommandDescriptorBlock[4] = (Byte)0;
-            spt.CommandDescriptorBlock[5] = (Byte)0;
+            spt.CommandDescriptorBlock[4] = 0;
+            spt.CommandDescriptorBlock[5] = 0;
 
             //
             // calculate the offset of the SenseData
@@ -324,7 +324,7 @@ namespace SCSIdiag
             for (int i = 0; i < 65535; i++)
             {
                 patternbuffer.pattern[i] = patternValue;
-                sumPB = (short)(sumPB + (short)patternValue);
+                sumPB = (short)(sumPB + patternValue);
                 patternValue++;
             }
             // The last slot is a checksum. If patternValue starts at 0, entries 0..65534 sum, with
@@ -357,7 +357,6 @@ namespace SCSIdiag
             if (returned > 0)
             {
                 SCSIPassthrough passthru = (SCSIPassthrough)Marshal.PtrToStructure(ptrData, typeof(SCSIPassthrough));
-                int passThroughDirectSize = Marshal.SizeOf(passthru);
                 if (passthru.SCSIStatus != 0)
                     success = false;
                 else
@@ -392,23 +391,23 @@ namespace SCSIdiag
             spt.TargetID = 5;
             spt.LogicalUnitNumber = 0;
             spt.Length = Convert.ToUInt16(System.Runtime.InteropServices.Marshal.SizeOf(typeof(SCSIPassthrough)));
-            spt.CommandDescriptorBlockLength = (Byte)6;
-            spt.SenseInfoLength = (Byte)SENSE_INFO_SIZE;
-            spt.DataTransferLength = (UInt32)DEFAULT_BUF_SIZE;
-            spt.TimeOutValue = (UInt32)1;
+            spt.CommandDescriptorBlockLength = 6;
+            spt.SenseInfoLength = SENSE_INFO_SIZE;
+            spt.DataTransferLength = DEFAULT_BUF_SIZE;
+            spt.TimeOutValue = 1;
             spt.DataIn = SCSI_IOCTL_DATA_IN;
 
             //
             // Fill in the CDB. (SCSI_INQUIRY 0x12)
             //
-            spt.CommandDescriptorBlock[0] = (Byte)18;      // Inquiry command
-            spt.CommandDescriptorBlock[1] = (Byte)0x00;
-            spt.CommandDescriptorBlock[2] = (Byte)0x00;
-            spt.CommandDescriptorBlock[3] = (Byte)197 & 0xff;
+            spt.CommandDescriptorBlock[0] = 18;      // Inquiry command
+            spt.CommandDescriptorBlock[1] = 0x00;
+            spt.CommandDescriptorBlock[2] = 0x00;
+            spt.CommandDescriptorBlock[3] = 197;
             // This is the allocation length; 128 matches the size of InquiryPage0 and the length
             // checked below.
-            spt.CommandDescriptorBlock[4] = (Byte)128 & 0xff;
-            spt.CommandDescriptorBlock[5] = (Byte)0;     // control byte
+            spt.CommandDescriptorBlock[4] = 128;
+            spt.CommandDescriptorBlock[5] = 0;     // control byte
 
 
             //
@@ -446,7 +445,6 @@ namespace SCSIdiag
             if (returned > 0)
             {
                 SCSIPassthrough passthru = (SCSIPassthrough)Marshal.PtrToStructure(ptrData, typeof(SCSIPassthrough));
-                int passThroughDirectSize = Marshal.SizeOf(passthru);
                 // After the call, DataTransferLength holds the count actually moved. Anything
                 // other than 128 leaves the totals unchanged.
                 if ((passthru.DataTransferLength == 128) && (passthru.SCSIStatus == 0))

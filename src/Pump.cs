@@ -313,7 +313,7 @@ namespace SCSIdiag
             // set the data
             //
             spt.DataBufferOffset = buf;
-            spt.DataTransferLength = 131072;
+            spt.DataTransferLength = DEFAULT_BUF_SIZE;
 
             //
             // create the pattern buffer
@@ -427,7 +427,7 @@ namespace SCSIdiag
             // set the data buffer offset
             //
             spt.DataBufferOffset = buf;
-            spt.DataTransferLength = 131072;
+            spt.DataTransferLength = DEFAULT_BUF_SIZE;
 
             //
             // copy the SCSIPassthrough info to the space behind the buffer

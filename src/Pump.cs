@@ -117,11 +117,11 @@ namespace SCSIdiag
             public uint TimeOutValue;
 
             /// <summary>
-            /// This holds the data buffer's address, not an offset. Because it is an IntPtr, the
+            /// This holds the data buffer's address. Because it is an IntPtr, the
             /// struct is 44 bytes in a 32-bit process and 56 in a 64-bit one. Length and
             /// SenseInfoOffset come from Marshal.SizeOf, so they follow either size.
             /// </summary>
-            public IntPtr DataBufferOffset;
+            public IntPtr DataBuffer;
             public uint SenseInfoOffset;
             [MarshalAs(UnmanagedType.ByValArray, SizeConst = 16)]
             public byte[] CommandDescriptorBlock;
@@ -312,7 +312,7 @@ namespace SCSIdiag
             //
             // set the data
             //
-            spt.DataBufferOffset = buf;
+            spt.DataBuffer = buf;
             spt.DataTransferLength = DEFAULT_BUF_SIZE;
 
             //
@@ -424,9 +424,9 @@ namespace SCSIdiag
             IntPtr buf = System.Runtime.InteropServices.Marshal.AllocHGlobal(DEFAULT_BUF_SIZE);
 
             //
-            // set the data buffer offset
+            // set the data buffer
             //
-            spt.DataBufferOffset = buf;
+            spt.DataBuffer = buf;
             spt.DataTransferLength = DEFAULT_BUF_SIZE;
 
             //
